@@ -25,9 +25,14 @@ public class FormTests
         probe.Start();
         string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
         probe.Stop();
-        File.WriteAllText(Path.Combine(Dir, "db.backup"), "database");
-        new Thread(() => Server.Program.Main(new[] { port, Path.Combine(Dir, "db.backup") })) { IsBackground = true }.Start();
-        Thread.Sleep(500);
+        string data = Path.Combine(Dir, "db.backup");
+        File.WriteAllText(data, "database");
+        new Thread(() => Server.Program.Main(new[] { port, data })) { IsBackground = true }.Start();
+        SpinWait.SpinUntil(() =>
+        {
+            try { new TcpClient("127.0.0.1", int.Parse(port)).Close(); return true; }
+            catch (SocketException) { return false; }
+        }, 10000);
         return "http://127.0.0.1:" + port;
     }
 
