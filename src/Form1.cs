@@ -169,7 +169,9 @@ namespace BradaRo
                 else
                 {
                     MessageBox.Show("Backup failed.");
-                    e.Cancel = false;
+                    logout_web();
+                    this.FormClosing -= Form1_FormClosing;
+                    this.Close();
                 }
             }
         }
@@ -195,17 +197,15 @@ namespace BradaRo
                     // Content-Disposition file names may arrive quoted, as "\"db.backup\"", and
                     // the quotes would otherwise become part of the file name.
                     fileName = fileName.Trim('"'); // Remove quotes if present
-                    // GetFileName strips any directory part sent by the server, so only a bare
-                    // name is joined to the chosen path.
+                    // GetFileName strips any directory part sent by the server.
                     fileName = System.IO.Path.GetFileName(fileName);
                     if (string.IsNullOrEmpty(fileName))
                     {
                         fileName = "backup.backup";
                     }
-                    // Path.Combine with a single argument joins nothing; the server file name is
-                    // appended to the chosen path after an underscore. For example,
-                    // "C:\b\x.backup" and "db.backup" give "C:\b\x.backup_db.backup".
-                    string filePath = System.IO.Path.Combine(saveDirectory + "_" + fileName);
+                    // The backup is written to the file chosen in the save dialog, not under the
+                    // server's file name.
+                    string filePath = saveDirectory;
 
                     using (var contentStream = await response.Content.ReadAsStreamAsync())
                     using (var fileStream = File.Create(filePath))

@@ -111,15 +111,15 @@ public class FormTests
         {
             Get("/account/login");
             Assert.True(Await(form.DownloadBackupFileAsync(Url + "/api/session/backup", saved)));
-            Assert.Equal("database", File.ReadAllText(saved + "_db.backup"));
-            File.Delete(saved + "_db.backup");
+            Assert.Equal("database", File.ReadAllText(saved));
+            File.Delete(saved);
 
             Get("/account/logout");
             // Closes the error's message box.
             closer.Tick += (sender, e) => Application.OpenForms.OfType<Form>().Where(f => !(f is Form1)).ToList().ForEach(f => f.Close());
             closer.Start();
             Assert.False(Await(form.DownloadBackupFileAsync(Url + "/api/session/backup", saved)));
-            Assert.False(File.Exists(saved + "_db.backup"));
+            Assert.False(File.Exists(saved));
         }
     }
 }
