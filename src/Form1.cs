@@ -192,19 +192,7 @@ namespace BradaRo
                     // returns false, so no file is created for a failed download.
                     response.EnsureSuccessStatusCode();
 
-                    // Extract filename from Content-Disposition header
-                    string fileName = response.Content.Headers.ContentDisposition?.FileName ?? "backup.backup";
-                    // Content-Disposition file names may arrive quoted, as "\"db.backup\"", and
-                    // the quotes would otherwise become part of the file name.
-                    fileName = fileName.Trim('"'); // Remove quotes if present
-                    // GetFileName strips any directory part sent by the server.
-                    fileName = System.IO.Path.GetFileName(fileName);
-                    if (string.IsNullOrEmpty(fileName))
-                    {
-                        fileName = "backup.backup";
-                    }
-                    // The backup is written to the file chosen in the save dialog, not under the
-                    // server's file name.
+                    // The backup is written to the file chosen in the save dialog.
                     string filePath = saveDirectory;
 
                     using (var contentStream = await response.Content.ReadAsStreamAsync())

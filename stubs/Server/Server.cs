@@ -38,7 +38,6 @@ namespace Server
                         body = Encoding.UTF8.GetBytes("{\"IsActive\": " + (active ? "true" : "false") + "}");
                         break;
                     case "/api/session/backup" when active:
-                        response.AddHeader("Content-Disposition", "attachment; filename=\"" + Path.GetFileName(args[1]) + "\"");
                         body = File.ReadAllBytes(args[1]);
                         break;
                     default:
