@@ -127,10 +127,10 @@ namespace BradaRo
 
             // Every endpoint is built by appending a path to the "url_" setting, so that value
             // must not end with a slash.
-            string api_b = ConfigurationManager.AppSettings["url_"] + "/api/session/status";
-            bool st_b = (await CheckStatusAsync(api_b));
+            string statusUrl = ConfigurationManager.AppSettings["url_"] + "/api/session/status";
+            bool sessionActive = await CheckStatusAsync(statusUrl);
 
-            if (!st_b)
+            if (!sessionActive)
             {
                 // logout_web starts the logout request without awaiting it, so the window may
                 // close before that request finishes.
@@ -159,8 +159,8 @@ namespace BradaRo
             if (_saveFileDialog.ShowDialog() == DialogResult.OK)
             {
                 string apiUrl = ConfigurationManager.AppSettings["url_"] + "/api/session/backup";
-                bool result1 = await DownloadBackupFileAsync(apiUrl, _saveFileDialog.FileName);
-                if (result1)
+                bool backupSaved = await DownloadBackupFileAsync(apiUrl, _saveFileDialog.FileName);
+                if (backupSaved)
                 {
                     logout_web();
                     this.FormClosing -= Form1_FormClosing;
