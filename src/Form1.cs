@@ -181,7 +181,7 @@ namespace BradaRo
             string apiUrl = ConfigurationManager.AppSettings["url_"] + "/account/logout";
             var result = LogOutAsync(apiUrl);
         }
-        public async Task<bool> DownloadBackupFileAsync(string apiUrl, string saveDirectory)
+        public async Task<bool> DownloadBackupFileAsync(string apiUrl, string filePath)
         {
             try
             {
@@ -193,8 +193,6 @@ namespace BradaRo
                     response.EnsureSuccessStatusCode();
 
                     // The backup is written to the file chosen in the save dialog.
-                    string filePath = saveDirectory;
-
                     using (var contentStream = await response.Content.ReadAsStreamAsync())
                     using (var fileStream = File.Create(filePath))
                     {
