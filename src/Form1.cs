@@ -179,7 +179,7 @@ namespace BradaRo
         public void logout_web()
         {
             string apiUrl = ConfigurationManager.AppSettings["url_"] + "/account/logout";
-            var result = LogOutAsync(apiUrl);
+            _ = LogOutAsync(apiUrl);
         }
         public async Task<bool> DownloadBackupFileAsync(string apiUrl, string filePath)
         {
@@ -218,11 +218,11 @@ namespace BradaRo
                     if (response.IsSuccessStatusCode)
                     {
                         var result = await response.Content.ReadAsStringAsync();
-                        var ar = JsonConvert.DeserializeObject<MyResponse>(result);
+                        var status = JsonConvert.DeserializeObject<MyResponse>(result);
 
                         // A body without an IsActive field deserializes to false, so a missing
                         // field is treated as an inactive session.
-                        return ar.IsActive;
+                        return status.IsActive;
                     }
                     else
                     {
